@@ -31,7 +31,7 @@ namespace BifrostGateway.Tests
             Console.SetOut(_log);
         }
 
-        internal string ServersFile { get { return Path.Combine(Paths.PluginPath, "BifrostGateway", "bifrost_config.json"); } }
+        internal string ServersFile { get { return GatewayStore.FilePath; } }
         internal string SettingsFile { get { return Path.Combine(Paths.ConfigPath, BifrostGatewayPlugin.Guid + ".cfg"); } }
         internal string Log { get { return _log.ToString(); } }
 
