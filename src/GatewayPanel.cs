@@ -354,6 +354,9 @@ namespace BifrostGateway
             else
             {
                 servers.Add(s_draft.Copy());
+                // A retried Save after a failed write then replaces this entry instead of adding
+                // it again.
+                s_editIndex = servers.Count - 1;
                 Say("Added " + s_draft.DisplayName + ".", false);
             }
 
@@ -447,8 +450,9 @@ namespace BifrostGateway
 
         private static string Escape(string value)
         {
-            // Only angle brackets are replaced, which is enough to stop rich-text tag parsing.
-            return (value ?? "").Replace("<", "&lt;").Replace(">", "&gt;");
+            // IMGUI rich text decodes no entities, so a zero-width space after each "<" stops
+            // tag parsing and leaves the characters as they were typed.
+            return (value ?? "").Replace("<", "<\u200B");
         }
     }
 }

@@ -66,10 +66,10 @@ namespace BifrostGateway
                 // half-written config that fails to parse on the next launch.
                 string temp = path + ".tmp";
                 File.WriteAllText(temp, json);
-                // File.Move will not overwrite an existing target, so the old file is deleted
-                // first.
-                if (File.Exists(path)) File.Delete(path);
-                File.Move(temp, path);
+                // File.Move will not overwrite an existing target, so an existing file is replaced
+                // in one step and is never left deleted.
+                if (File.Exists(path)) File.Replace(temp, path, null);
+                else File.Move(temp, path);
                 return true;
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)

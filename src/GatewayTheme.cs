@@ -218,10 +218,9 @@ namespace BifrostGateway
         /// </summary>
         private static GUIStyle Text(int fontSize, bool bold, TextAnchor anchor, Color color)
         {
-            // The key holds every setting the style depends on. The colour enters as RGB hex only,
-            // so two colours that differ only in alpha share the first style built, e.g. 0.4-alpha
-            // disabled text reuses the opaque one.
-            string key = fontSize + "|" + (bold ? "b" : "n") + "|" + anchor + "|" + Hex(color);
+            // The key holds every setting the style depends on, alpha included, so 0.4-alpha
+            // disabled text gets its own style and not the opaque one.
+            string key = fontSize + "|" + (bold ? "b" : "n") + "|" + anchor + "|" + Hex(color) + "|" + color.a;
             GUIStyle cached;
             if (TextStyles.TryGetValue(key, out cached))
             {
