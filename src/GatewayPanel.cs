@@ -9,9 +9,9 @@ namespace BifrostGateway
     /// </summary>
     internal static class GatewayPanel
     {
-        private const float DefaultPanelWidth = 460f;
-        private const float DefaultPanelLeft = 40f;
-        private const float DefaultPanelTop = 60f;
+        internal const float DefaultPanelWidth = 460f;
+        internal const float DefaultPanelLeft = 40f;
+        internal const float DefaultPanelTop = 60f;
         private const float HeaderHeight = 64f;
         private const float RowHeight = 46f;
         private const float FooterHeight = 44f;

@@ -27,11 +27,11 @@ namespace BifrostGateway
 
             // PanelWidth is clamped to 300 to 900 when drawn. The left and top offsets are floored
             // at 0.
-            PanelWidth = config.Bind("Layout", "PanelWidth", 460f,
+            PanelWidth = config.Bind("Layout", "PanelWidth", GatewayPanel.DefaultPanelWidth,
                 "Width of the panel in pixels.");
-            PanelLeft = config.Bind("Layout", "PanelLeft", 40f,
+            PanelLeft = config.Bind("Layout", "PanelLeft", GatewayPanel.DefaultPanelLeft,
                 "Distance of the panel from the left edge, in pixels.");
-            PanelTop = config.Bind("Layout", "PanelTop", 60f,
+            PanelTop = config.Bind("Layout", "PanelTop", GatewayPanel.DefaultPanelTop,
                 "Distance of the panel from the top of the screen, in pixels.");
         }
     }
