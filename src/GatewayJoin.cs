@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Debug = UnityEngine.Debug;
 using HarmonyLib;
 
 namespace BifrostGateway
@@ -173,7 +172,7 @@ namespace BifrostGateway
         // Clears the join password once the client handshake has run, so a saved password
         // stays scoped to its own attempt and does not leak into later connections.
         // The target is private, so it is resolved by name during PatchAll.
-        private static System.Reflection.MethodBase TargetMethod()
+        private static MethodBase TargetMethod()
         {
             return AccessTools.Method(typeof(ZNet), "RPC_ClientHandshake");
         }
@@ -191,7 +190,7 @@ namespace BifrostGateway
                 var setter = AccessTools.Method(typeof(FejdStartup), "set_ServerPassword");
                 if (setter != null) setter.Invoke(null, new object[] { "" });
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 BifrostGatewayPlugin.Log.LogWarning("Could not clear the saved join password: " + ex.Message);
             }
@@ -218,7 +217,7 @@ namespace BifrostGateway
                 var setter = AccessTools.Method(typeof(FejdStartup), "set_ServerPassword");
                 if (setter != null) setter.Invoke(null, new object[] { "" });
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 BifrostGatewayPlugin.Log.LogWarning("Could not clear the saved join password on character-select back: " + ex.Message);
             }
