@@ -145,11 +145,10 @@ namespace BifrostGateway
             // indent. For example, a 436 px row gives 436 - 92 - 26 - 24 - 4 = 290.
             float textWidth = rect.width - statusWidth - pencilWidth - Pad * 2f - 4f;
 
-            string heading = server.DisplayName;
             // The name is escaped because RichLabel parses tags, and a saved name containing "<b>"
             // would otherwise restyle the row.
             GatewayTheme.RichLabel(new Rect(rect.x + Pad + 4f, rect.y + 4f, textWidth, 20f),
-                "<color=#EAF2FA>" + Escape(heading) + "</color>", 16, true, TextAnchor.MiddleLeft);
+                "<color=#EAF2FA>" + Escape(server.DisplayName) + "</color>", 16, true, TextAnchor.MiddleLeft);
             GatewayTheme.Label(new Rect(rect.x + Pad + 4f, rect.y + 22f, textWidth, 18f),
                 server.Endpoint, 12, false, TextAnchor.MiddleLeft, GatewayTheme.MutedText);
 
